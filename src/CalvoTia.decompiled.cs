@@ -165,6 +165,62 @@ namespace CalvoTia
 		private string currentLauncherLanguage = "pt-BR";
 
 		/// <summary>
+		/// Bearer token of the signed-in launcher account; null while signed out.
+		/// </summary>
+		private string? launcherApiToken;
+
+		private string? launcherAccountLogin;
+
+		private LauncherAccount? currentLauncherAccount;
+
+		private LauncherReward? currentLauncherReward;
+
+		private string? selectedAccountPageCharacterName;
+
+		/// <summary>
+		/// The calendar day a monthly claim is made for; set from the reward status.
+		/// </summary>
+		private MonthlyRewardDayState? selectedMonthlyReward;
+
+		/// <summary>
+		/// Completed by the in-window dialog's buttons; replaced by each dialog shown.
+		/// </summary>
+		private TaskCompletionSource<bool>? classChangeDialogSource;
+
+		private bool autoRewardsOpenedThisSession;
+
+		private bool suppressHomeCharacterSelection;
+
+		private bool suppressLauncherLanguageSelection;
+
+		private bool isGameLaunching;
+
+		/// <summary>
+		/// Set once every client file matches the manifest; the play button waits for it.
+		/// </summary>
+		private bool updateCompleto;
+
+		/// <summary>
+		/// The manifest of the last sync, read again by the security check before the game starts.
+		/// </summary>
+		private ServerFile[]? serverFilesCache;
+
+		private DispatcherTimer serverStatusTimer = new DispatcherTimer();
+
+		/// <summary>
+		/// Null until the first status check has finished.
+		/// </summary>
+		private bool? serverOnlineState;
+
+		private int? playersOnlineState;
+
+		private string? currentUpdateInfoKey;
+
+		private string? currentUpdateDetailKey;
+
+		private bool webViewIniciado;
+
+		/// <summary>
 		/// Text tables per language, keyed by culture name. Not every table has every key: ko-KR,
 		/// zh-CN, vi-VN and ru-RU have no login.* or nav.news entries, and only pt-BR has
 		/// button.waitUpdate and button.starting, so a lookup cannot assume a key exists for the

@@ -81,6 +81,7 @@ namespace CalvoTia
             btnNavAccount.Content = T("nav.account");
             btnTopHome.Content = T("nav.home");
             btnTopNews.Content = T("nav.news");
+            AtualizarMarcaNoticias();
             btnTopRewards.Content = T("reward.viewRewards");
             btnTopClassChange.Content = T("nav.classChange");
             btnTopGrimoire.Content = T("nav.grimoire");

@@ -485,8 +485,11 @@ private async Task<bool> CheckLauncherUpdate()
         if (!latestVersion.Equals(current, StringComparison.OrdinalIgnoreCase))
 {
     SetUpdateState("update.launcherFound", 0, "", "update.launcherRestart", false);
-    // The pause gives the restart message time to show before the process exits.
-    await Task.Delay(3000);
+    // The dialog asks first; closing it keeps this run on the current launcher and the client
+    // sync goes on.
+    var updateDialog = new UpdateDialog(currentLauncherLanguage) { Owner = this };
+    if (updateDialog.ShowDialog() != true)
+        return false;
 
             string updaterPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TorteLixUpdater.exe");
             if (!File.Exists(updaterPath))
@@ -718,7 +721,7 @@ private async void LauncherLogin_Click(object sender, RoutedEventArgs e)
         // same connection error on every status label.
         bool ok = await LoginLauncherAccount(login, senha, rememberLogin);
         if (ok)
-            await RefreshAccountPageData(silent: false);
+            await RefreshAccountPageData(true);
     }
     catch (Exception ex)
     {
@@ -754,7 +757,7 @@ private async void HomeLogin_Click(object sender, RoutedEventArgs e)
         bool rememberLogin = chkRememberHomeLogin.IsChecked == true;
         bool ok = await LoginLauncherAccount(login, senha, rememberLogin);
         if (ok)
-            await RefreshAccountPageData(silent: false);
+            await RefreshAccountPageData(true);
     }
     catch (Exception ex)
     {
@@ -801,7 +804,7 @@ private async Task<bool> TryStartupLoginAsync()
         bool rememberLogin = chkRememberStartupLogin.IsChecked == true;
         bool ok = await LoginLauncherAccount(login, senha, rememberLogin);
         if (ok)
-            await RefreshAccountPageData(silent: false);
+            await RefreshAccountPageData(true);
         return ok;
     }
     catch (Exception ex)

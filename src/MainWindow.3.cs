@@ -34,6 +34,11 @@ public partial class MainWindow : Window
         public uint dwTimeout;
     }
 
+    private void MonthlyRewardCollect_Click(object sender, RoutedEventArgs e)
+    {
+        ClaimDailyRewardAsync();
+    }
+
     /// <summary>
     /// Async void because it is started from UI handlers; exceptions inside the try are caught and
     /// shown, so none escape.
@@ -57,7 +62,7 @@ public partial class MainWindow : Window
             lblDailyRewardStatus.Text = "Atualizando personagens...";
             lblAccountPageRewardStatus.Text = "Atualizando personagens...";
             lblMonthlyRewardStatus.Text = "Atualizando personagens...";
-            await RefreshAccountPageData(force: false);
+            await RefreshAccountPageData(false);
             SyncMonthlyRewardCharacterSelection();
             selected = GetSelectedRewardCharacter();
         }

@@ -770,7 +770,7 @@ namespace CalvoTia
                 ApplyAccountPageCharacterDetails(mainCharacter);
             }
 
-            ApplyRewardStatus(reward);
+            ApplyRewardStatus(reward, null);
             UpdatePlayButtonState();
             // The call is not awaited, so watched accounts refresh alongside the rest of the UI
             // update.

@@ -262,6 +262,25 @@ namespace CalvoTia
             return classChangeDialogSource.Task;
         }
 
+        /// <summary>
+        /// Announces a granted monthly reward in the in-window dialog, with the item's image when
+        /// there is one; detail replaces the default "press K in game" text.
+        /// </summary>
+        private Task<bool> ShowMonthlyRewardGrantedNoticeAsync(string characterName, string itemName, string? imageUrl, int quantity, string? detail)
+        {
+            lblClassChangeDialogTitle.Text = T("reward.grantedTitle");
+            lblClassChangeDialogTitle.Foreground = Brushes.DeepSkyBlue;
+            lblClassChangeDialogMain.Text = string.Format(T("reward.grantedMain"), characterName, itemName, quantity);
+            lblClassChangeDialogDetail.Text = detail ?? T("reward.claimDeliveredDetail");
+            imgClassChangeDialogItem.Source = CreateItemBitmap(imageUrl, FallbackItemImageUrl);
+            imgClassChangeDialogItem.Visibility = imgClassChangeDialogItem.Source != null ? Visibility.Visible : Visibility.Collapsed;
+            btnClassChangeDialogConfirm.Content = T("button.ok");
+            btnClassChangeDialogCancel.Visibility = Visibility.Collapsed;
+            gridClassChangeDialog.Visibility = Visibility.Visible;
+            classChangeDialogSource = new TaskCompletionSource<bool>();
+            return classChangeDialogSource.Task;
+        }
+
         private void ClassChangeDialogConfirm_Click(object sender, RoutedEventArgs e)
         {
             CompleteClassChangeDialog(true);
@@ -275,6 +294,7 @@ namespace CalvoTia
         private void CompleteClassChangeDialog(bool result)
         {
             gridClassChangeDialog.Visibility = Visibility.Collapsed;
+            imgClassChangeDialogItem.Visibility = Visibility.Collapsed;
             // Restores the cancel button after notice dialogs hid it, so the next confirm dialog
             // starts with both buttons visible.
             btnClassChangeDialogCancel.Visibility = Visibility.Visible;

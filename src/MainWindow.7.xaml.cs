@@ -23,6 +23,23 @@ namespace CalvoTia;
 
 public partial class MainWindow : Window
 {
+    /// <summary>
+    /// The only host update, banner and launcher API addresses may point at.
+    /// </summary>
+    private const string UpdateHost = "update.launcher.example";
+    private const string TortelixSiteBaseUrl = "https://www.tortelix.example";
+    private const string TortelixAppBaseUrl = TortelixSiteBaseUrl + "/tortelix";
+    /// <summary>
+    /// Item icons live at {ItemImageBaseUrl}/{section}/{index}.webp.
+    /// </summary>
+    private const string ItemImageBaseUrl = TortelixAppBaseUrl + "/resources/images/items";
+    private const string FallbackItemImageUrl = ItemImageBaseUrl + "/unknown.webp";
+    private const string GrimorioRemoteUrl = "https://www.game-portal.example/portal/grimorio";
+    /// <summary>
+    /// Inventory and vault cells are 32 px, so the 8-column grid is 256 px wide.
+    /// </summary>
+    private const double InventoryGridCellSize = 32d;
+    private const int WatchAccountsMaxSaved = 10;
     private static readonly TimeSpan WatchAccountsRefreshInterval = TimeSpan.FromSeconds(60);
     /// <summary>
     /// Kept as a static readonly false, so the pre-launch environment scan stays switched off until
@@ -269,6 +286,36 @@ public partial class MainWindow : Window
     {
         [JsonPropertyName("reward")]
         public LauncherReward Reward { get; set; }
+
+        [JsonPropertyName("item")]
+        public LauncherRewardItem? Item { get; set; }
+
+        /// <summary>
+        /// Calendar day the claim was made for; null when the server does not say.
+        /// </summary>
+        [JsonPropertyName("day_index")]
+        public int? DayIndex { get; set; }
+    }
+
+    private sealed class LauncherRewardItem
+    {
+        [JsonPropertyName("name")]
+        public string? Name { get; set; }
+
+        [JsonPropertyName("image_url")]
+        public string? ImageUrl { get; set; }
+    }
+
+    private sealed class WatchAddResponse : LauncherBaseResponse
+    {
+        [JsonPropertyName("key")]
+        public string Key { get; set; }
+
+        [JsonPropertyName("login")]
+        public string Login { get; set; }
+
+        [JsonPropertyName("expires_at")]
+        public DateTimeOffset? ExpiresAt { get; set; }
     }
 
     private sealed class LauncherClassChangeOptionsResponse : LauncherBaseResponse
@@ -582,6 +629,23 @@ public partial class MainWindow : Window
         public Brush StateBrush { get; set; } = Brushes.Gray;
         public Brush BorderBrush { get; set; } = Brushes.Gray;
         public Brush BackgroundBrush { get; set; } = Brushes.Transparent;
+    }
+
+    /// <summary>
+    /// The calendar day the monthly claim is for, with its state against today.
+    /// </summary>
+    private sealed class MonthlyRewardDayState
+    {
+        public bool IsToday { get; set; }
+        public bool IsPast { get; set; }
+        public bool IsFuture { get; set; }
+        public bool Claimed { get; set; }
+        public bool Available { get; set; }
+        public string State { get; set; } = "";
+        public bool CanGive { get; set; }
+        public string? CharacterName { get; set; }
+        public string? ItemName { get; set; }
+        public string? ItemImageUrl { get; set; }
     }
 
     private sealed class MonthlyRewardDefinition

@@ -107,6 +107,37 @@ namespace CalvoTia
         }
 
         /// <summary>
+        /// Applies the reward as the one-parameter form does and selects the calendar day the
+        /// monthly claim is for: dayIndex when the server names one, else today.
+        /// </summary>
+        private void ApplyRewardStatus(LauncherReward? reward, int? dayIndex)
+        {
+            ApplyRewardStatus(reward);
+            if (reward == null)
+            {
+                selectedMonthlyReward = null;
+                return;
+            }
+
+            // Today is clamped to 1..30 as the calendar grid does.
+            int todayDay = Math.Min(Math.Max(reward.TodayDay ?? DateTime.Now.Day, 1), 30);
+            int day = dayIndex ?? todayDay;
+            bool isToday = day == todayDay;
+            bool claimed = isToday && reward.ClaimedToday;
+            bool available = isToday && reward.CanClaim && !claimed;
+            selectedMonthlyReward = new MonthlyRewardDayState
+            {
+                IsToday = isToday,
+                IsPast = day < todayDay,
+                IsFuture = day > todayDay,
+                Claimed = claimed,
+                Available = available,
+                CanGive = available,
+                State = claimed ? "claimed" : available ? "available" : day < todayDay ? "past" : day > todayDay ? "future" : "unavailable"
+            };
+        }
+
+        /// <summary>
         /// Clears all account, character and reward state so nothing from the previous login
         /// remains visible. UpdatePlayButtonState runs last, after the state it reads is reset.
         /// </summary>

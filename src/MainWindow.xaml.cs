@@ -417,7 +417,7 @@ namespace CalvoTia
             // in total before the last try.
             for (int attempt = 0; attempt < 4; attempt++)
             {
-                using HttpResponseMessage response = await updateHttpClient.GetAsync(url, HttpCompletionOption.ResponseContentRead);
+                using HttpResponseMessage response = await UpdateHttpClient.GetAsync(url, HttpCompletionOption.ResponseContentRead);
                 if (response.IsSuccessStatusCode)
                 {
                     return await response.Content.ReadAsStringAsync();
@@ -445,8 +445,9 @@ namespace CalvoTia
             Exception lastError = null;
             for (int attempt = 0; attempt < 4; attempt++)
             {
+                // A GET that returns once the headers are in: the caller streams the body from it.
                 // The response is not disposed on success; the caller owns it and must dispose it.
-                HttpResponseMessage response = await updateHttpClient.SendAsync(new HttpRequestMessage(HttpMethod.Head, url));
+                HttpResponseMessage response = await UpdateHttpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
                 if (response.IsSuccessStatusCode)
                 {
                     return response;

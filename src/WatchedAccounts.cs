@@ -41,6 +41,48 @@ internal sealed class WatchAccountStatus
 }
 
 /// <summary>
+/// The character a watched account is playing, as the watch server reports it; Map is the map
+/// number and X, Y the position on it.
+/// </summary>
+internal sealed class WatchCharacter
+{
+    [JsonPropertyName("name")]
+    public string Name { get; set; } = "";
+
+    [JsonPropertyName("class_id")]
+    public int ClassId { get; set; }
+
+    [JsonPropertyName("class_name")]
+    public string ClassName { get; set; } = "";
+
+    [JsonPropertyName("level")]
+    public int Level { get; set; }
+
+    [JsonPropertyName("master_level")]
+    public int MasterLevel { get; set; }
+
+    [JsonPropertyName("map")]
+    public int Map { get; set; }
+
+    [JsonPropertyName("x")]
+    public int X { get; set; }
+
+    [JsonPropertyName("y")]
+    public int Y { get; set; }
+}
+
+/// <summary>
+/// A saved account of the watch list: its login and the read-only key the server issued for it.
+/// </summary>
+internal sealed class WatchedAccountEntry
+{
+    public string Login { get; set; } = "";
+    public string Key { get; set; } = "";
+    public DateTimeOffset AddedAt { get; set; }
+    public DateTimeOffset ExpiresAt { get; set; }
+}
+
+/// <summary>
 /// Persisted list of watched accounts and the logins that have alerts enabled.
 /// </summary>
 internal sealed class WatchedAccountsStore

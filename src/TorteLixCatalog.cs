@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace TorteLixCatalog;
+
+/// <summary>
+/// Collector of distinct item codes, filled through MainWindow.AddDistinctCode.
+/// </summary>
+internal struct ai
+{
+    public List<string> codes;
+}
