@@ -82,7 +82,7 @@ namespace CalvoTia
             control.Height = Math.Max(8 * 32d, height);
         }
 
-        private static BitmapSource? CreateRemoteBitmap(string? url)
+        internal static BitmapSource? CreateRemoteBitmap(string? url)
         {
             if (string.IsNullOrWhiteSpace(url))
                 return null;
@@ -123,7 +123,7 @@ namespace CalvoTia
             }
         }
 
-        private static bool IsItemImageUrl(string url)
+        internal static bool IsItemImageUrl(string url)
         {
             return url.Contains("/resources/images/items/", StringComparison.OrdinalIgnoreCase) ||
                    url.Contains("/tortelix/item/image/", StringComparison.OrdinalIgnoreCase);

@@ -438,6 +438,17 @@ namespace CalvoTia
 
             await OpenAccountPageAsync(false);
             await RefreshAccountPageData(true);
+
+            var window = new InventoryVaultWindow(
+                launcherAccountLogin ?? "-",
+                currentInventoryCharacters,
+                currentWarehouseSlots,
+                currentWarehouseMoney,
+                currentWarehouseAvailable)
+            {
+                Owner = this
+            };
+            window.ShowDialog();
         }
 
         /// <summary>
@@ -510,6 +521,7 @@ namespace CalvoTia
                 panelAccountPageLogin.Visibility = Visibility.Collapsed;
                 panelAccountPageContent.Visibility = Visibility.Visible;
 
+                await RefreshInventoryVaultData();
                 await RefreshClassChangeOptions();
                 SetAccountPageStatus("Dados atualizados.", true);
             }

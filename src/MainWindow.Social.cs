@@ -189,6 +189,13 @@ namespace CalvoTia
             icAccountPageWarehouse.ItemsSource = null;
             lblAccountPageInventoryCount.Text = "";
             lblAccountPageWarehouseInfo.Text = "";
+            comboInlineCharacters.ItemsSource = null;
+            icInlineInventory.ItemsSource = null;
+            lblInlineInventoryCount.Text = "";
+            currentInventoryCharacters = new List<InventoryVaultCharacterViewModel>();
+            currentWarehouseSlots = new List<InventoryVaultSlotViewModel>();
+            currentWarehouseMoney = 0;
+            currentWarehouseAvailable = false;
             lblClassChangeStatus.Text = T("classChange.initialStatus");
             lblClassChangeStatusLegacy.Text = lblClassChangeStatus.Text;
             lblAccountPageCoins.Text = "Moedas: -";
