@@ -1,4 +1,3 @@
-using System.IO;
 using System.Runtime.InteropServices;
 using System.Text.Json.Serialization;
 using System.Windows;
@@ -93,28 +92,26 @@ public partial class MainWindow
         var character = status?.Character;
         if (character != null)
         {
-            // Same class colours as the account page, read through a shell LauncherCharacter.
-            row.ClassGlow = GetClassGlowColor(new LauncherCharacter { ClassId = character.ClassId, ClassName = character.ClassName });
-            row.ClassIcon = GetWatchClassIcon(character.ClassId);
+            // Same class colour and icon as the account page, read through a shell LauncherCharacter.
+            var shell = new LauncherCharacter { ClassId = character.ClassId, ClassName = character.ClassName };
+            row.ClassGlow = GetClassGlowColor(shell);
+            row.ClassIcon = GetWatchClassIcon(shell);
         }
         return row;
     }
 
-    private BitmapSource? GetWatchClassIcon(int classId)
+    private BitmapSource? GetWatchClassIcon(LauncherCharacter shell)
     {
-        if (watchClassIcons.TryGetValue(classId, out var icon))
+        if (watchClassIcons.TryGetValue(shell.ClassId, out var icon))
         {
             return icon;
         }
 
-        string path = GetCustomLauncherImagePath("Classes", classId + ".png");
-        if (!File.Exists(path))
+        icon = CreateCharacterIconBitmap(shell);
+        if (icon != null)
         {
-            return null;
+            watchClassIcons[shell.ClassId] = icon;
         }
-
-        icon = CreateLocalPngBitmap(path);
-        watchClassIcons[classId] = icon;
         return icon;
     }
 
