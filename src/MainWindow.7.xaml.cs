@@ -91,11 +91,11 @@ public partial class MainWindow : Window
     /// </summary>
     private static readonly string[] DefaultHomeBannerUrls =
     {
-        "https://update.game-server.example/launcher/banner/1.21.png",
-        "https://update.game-server.example/launcher/banner/1.20.png",
-        "https://update.game-server.example/launcher/banner/1.11.png",
-        "https://update.game-server.example/launcher/banner/1.09.png",
-        "https://update.game-server.example/launcher/banner/1.12.png"
+        "https://update.launcher.example/launcher/banner/1.21.png",
+        "https://update.launcher.example/launcher/banner/1.20.png",
+        "https://update.launcher.example/launcher/banner/1.11.png",
+        "https://update.launcher.example/launcher/banner/1.09.png",
+        "https://update.launcher.example/launcher/banner/1.12.png"
     };
 
     /// <summary>

@@ -198,7 +198,7 @@ public partial class MainWindow
 
         await MontarBannersHome(slides.Select(slide => slide.ImageUrl).ToList());
 
-        if (config == null || !config.Active || slides.Count == 0 || (config.ShowOnce && BannerJaFoiVisto(config.Version)))
+        if (config == null || !config.Active || slides.Count == 0 || BannerJaFoiVisto(config.Version))
             return;
 
         try
