@@ -676,10 +676,12 @@ namespace CalvoTia
                 var profile = await LauncherApiGet<LauncherProfileResponse>("profile");
                 var rewardStatus = await LauncherApiGet<LauncherRewardStatusResponse>("rewards/status");
 
-                // A failed profile call is taken as a rejected token. The session file is removed
-                // and the UI reset, but the in-memory token fields set above are not cleared here.
+                // A failed profile call is taken as a rejected token. The session file is removed,
+                // the token fields set above are cleared and the UI reset.
                 if (profile == null || !profile.Ok)
                 {
+                    launcherApiToken = null;
+                    launcherAccountLogin = null;
                     DeleteLauncherSession();
                     ResetLauncherAccountUi();
                     return;
@@ -696,6 +698,8 @@ namespace CalvoTia
             catch (Exception ex)
             {
                 Log("TryRestoreLauncherSession erro: " + ex.Message);
+                launcherApiToken = null;
+                launcherAccountLogin = null;
                 ResetLauncherAccountUi();
             }
         }
