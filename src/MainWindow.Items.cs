@@ -59,9 +59,12 @@ public partial class MainWindow
             comboInlineCharacters.ItemsSource = characters;
             if (characters.Count > 0)
             {
+                // The preview combo takes the inventory characters, so picking one there shows its
+                // inventory; it keeps the account's characters when the inventory does not load.
                 var selectedIndex = FindInventoryCharacterIndex(characters, selectedAccountPageCharacterName);
                 comboInlineCharacters.SelectedIndex = selectedIndex;
-                ApplyAccountPageSelectedCharacter(characters[selectedIndex]);
+                comboAccountPageCharacterPreview.ItemsSource = characters;
+                comboAccountPageCharacterPreview.SelectedIndex = selectedIndex;
             }
             else
             {
