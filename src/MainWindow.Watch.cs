@@ -53,14 +53,18 @@ public partial class MainWindow
     {
         panelWatchRows.Children.Clear();
         var rows = new List<WatchRowModel>();
-        if (!string.IsNullOrWhiteSpace(launcherApiToken))
+        bool signedIn = !string.IsNullOrWhiteSpace(launcherApiToken);
+        string sessionLogin = launcherAccountLogin ?? "";
+        if (signedIn && !IsWatchLoginSaved(sessionLogin))
         {
-            string sessionLogin = launcherAccountLogin ?? "";
             rows.Add(CreateWatchRow(sessionLogin, null, WatchSessionKeyPrefix + sessionLogin));
         }
         foreach (var entry in watchStore.Accounts)
         {
-            rows.Add(CreateWatchRow(entry.Login, entry.Key, entry.Key));
+            // A saved signed-in account is this one row: the session badge, its saved key's status.
+            var row = CreateWatchRow(entry.Login, entry.Key, entry.Key);
+            row.IsSession = signedIn && entry.Login.Equals(sessionLogin, StringComparison.OrdinalIgnoreCase);
+            rows.Add(row);
         }
 
         foreach (var row in rows)
@@ -76,6 +80,9 @@ public partial class MainWindow
             ? string.Format(T("watch.updatedAt"), watchUpdatedAt.Value.ToString("HH:mm"))
             : T("watch.refreshEvery");
     }
+
+    private bool IsWatchLoginSaved(string login) =>
+        watchStore.Accounts.Any(entry => entry.Login.Equals(login, StringComparison.OrdinalIgnoreCase));
 
     private WatchRowModel CreateWatchRow(string login, string? savedKey, string statusKey)
     {
@@ -146,8 +153,10 @@ public partial class MainWindow
             // Snapshot taken before the call, so entries added or removed meanwhile cannot shift
             // the answer's order.
             var entries = watchStore.Accounts.ToList();
-            bool withSession = !string.IsNullOrWhiteSpace(launcherApiToken);
             string sessionLogin = launcherAccountLogin ?? "";
+            // The session's answer stands only for a login that is not saved; a saved one is read
+            // from its own key.
+            bool withSession = !string.IsNullOrWhiteSpace(launcherApiToken) && !IsWatchLoginSaved(sessionLogin);
             var keys = entries.Select(entry => entry.Key).ToList();
 
             var result = await LauncherApiPost<WatchStatusResponse>("watch/status", new { keys });
