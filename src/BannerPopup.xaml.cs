@@ -47,6 +47,8 @@ public partial class BannerPopup : Window
             Interval = TimeSpan.FromSeconds(Math.Max(2, intervalSeconds))
         };
         timer.Tick += (_, _) => ShowSlide(currentIndex + 1);
+        // Closing by X, Skip or Close stops the slides, so the closed window is let go.
+        Closed += (_, _) => timer.Stop();
         // A single slide never auto-advances.
         if (this.slides.Count > 1)
         {

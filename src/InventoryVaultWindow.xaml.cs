@@ -183,7 +183,7 @@ namespace CalvoTia
             }
         }
 
-        private void ItemImage_ImageFailed(object sender, ExceptionRoutedEventArgs e)
+        private async void ItemImage_ImageFailed(object sender, ExceptionRoutedEventArgs e)
         {
             if (sender is not Image image)
                 return;
@@ -191,7 +191,8 @@ namespace CalvoTia
             if (image.Tag is string tag)
             {
                 // Tag holds the fallback addresses separated by '|'. The first one is tried now
-                // and the rest are stored back, so each failure moves one step down the list.
+                // and the rest are stored back, so each failure, or an address that gives no
+                // bitmap, moves one step down the list.
                 var candidates = tag.Split('|', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                 if (candidates.Length > 0)
                 {
@@ -199,7 +200,14 @@ namespace CalvoTia
                     // The new Source has not been cleaned yet, so the flag must be cleared or the
                     // queued cleanup would skip it.
                     image.SetValue(ItemImageBackgroundCleanedProperty, false);
-                    image.Source = CreateRemoteBitmap(candidates[0]);
+                    // The download runs off the UI thread; the bitmap comes back frozen.
+                    var bitmap = await Task.Run(() => CreateRemoteBitmap(candidates[0]));
+                    if (bitmap == null)
+                    {
+                        ItemImage_ImageFailed(sender, e);
+                        return;
+                    }
+                    image.Source = bitmap;
                     image.Dispatcher.BeginInvoke(new Action(() => CleanItemImageBackground(image)), System.Windows.Threading.DispatcherPriority.Background);
                     return;
                 }

@@ -249,13 +249,13 @@ namespace CalvoTia
 
                 // The local day entry is marked claimed before any server status is applied, so
                 // the calendar stays correct even when the response carries no Reward block.
-                selectedMonthlyReward.Claimed = true;
-                selectedMonthlyReward.Available = false;
-                selectedMonthlyReward.State = "claimed";
-                selectedMonthlyReward.CanGive = false;
-                selectedMonthlyReward.CharacterName = selectedCharacter.Name;
-                selectedMonthlyReward.ItemName = itemName;
-                selectedMonthlyReward.ItemImageUrl = itemImage;
+                selectedReward.Claimed = true;
+                selectedReward.Available = false;
+                selectedReward.State = "claimed";
+                selectedReward.CanGive = false;
+                selectedReward.CharacterName = selectedCharacter.Name;
+                selectedReward.ItemName = itemName;
+                selectedReward.ItemImageUrl = itemImage;
 
                 // When the server sends fresh reward status it replaces the local edits above;
                 // without it only the banner text is updated.

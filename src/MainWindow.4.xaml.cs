@@ -101,9 +101,10 @@ namespace CalvoTia
                 var response = await LauncherApiGet<LauncherClassChangeOptionsResponse>("class-change/options");
                 if (response?.Ok != true)
                 {
-                    // Only the main label is updated here and the buttons stay disabled from the
-                    // reset above.
+                    // Both labels show the error and the buttons stay disabled from the reset
+                    // above.
                     lblClassChangeStatus.Text = response?.Error ?? T("classChange.apiDisabled");
+                    lblClassChangeStatusLegacy.Text = lblClassChangeStatus.Text;
                     return;
                 }
                 // An empty currency from the server falls back to WCoin for display.

@@ -22,7 +22,7 @@ namespace CalvoTia
 {
     public partial class MainWindow
     {
-        private void ItemImage_ImageFailed(object sender, ExceptionRoutedEventArgs e)
+        private async void ItemImage_ImageFailed(object sender, ExceptionRoutedEventArgs e)
         {
             if (sender is not Image image)
                 return;
@@ -38,7 +38,8 @@ namespace CalvoTia
                 if (attempts.Length > 0)
                 {
                     // The consumed source is dropped, so repeated failures walk the list once and
-                    // Tag ends as null. Example: "a|b|c" loads a and leaves "b|c".
+                    // Tag ends as null. Example: "a|b|c" loads a and leaves "b|c"; when a gives no
+                    // bitmap, b is tried next.
                     image.Tag = attempts.Length > 1
                         ? string.Join("|", attempts.Skip(1))
                         : null;
@@ -46,7 +47,14 @@ namespace CalvoTia
                     // The flag is reset so cleanup runs again for the new source instead of being
                     // skipped as already done.
                     image.SetValue(ItemImageBackgroundCleanedProperty, false);
-                    image.Source = CreateRemoteBitmap(attempts[0]);
+                    // The download runs off the UI thread; the bitmap comes back frozen.
+                    var bitmap = await Task.Run(() => CreateRemoteBitmap(attempts[0]));
+                    if (bitmap == null)
+                    {
+                        ItemImage_ImageFailed(sender, e);
+                        return;
+                    }
+                    image.Source = bitmap;
                     image.Dispatcher.BeginInvoke((Action)(() => CleanItemImageBackground(image)), DispatcherPriority.Background);
                     return;
                 }
@@ -56,7 +64,7 @@ namespace CalvoTia
                 // handler.
                 image.Tag = null;
                 image.SetValue(ItemImageBackgroundCleanedProperty, false);
-                image.Source = CreateRemoteBitmap(FallbackItemImageUrl);
+                image.Source = await Task.Run(() => CreateRemoteBitmap(FallbackItemImageUrl));
                 image.Dispatcher.BeginInvoke((Action)(() => CleanItemImageBackground(image)), DispatcherPriority.Background);
                 return;
             }
