@@ -136,7 +136,7 @@ namespace CalvoTia
         /// </summary>
         private static void SavePreference(string key, string value)
         {
-            var lines = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            var preferences = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             if (File.Exists(PreferencesFile))
             {
                 foreach (var line in File.ReadAllLines(PreferencesFile))
@@ -146,12 +146,12 @@ namespace CalvoTia
 
                     var parts = line.Split(':', 2);
                     if (parts.Length == 2)
-                        lines[parts[0].Trim()] = parts[1].Trim();
+                        preferences[parts[0].Trim()] = parts[1].Trim();
                 }
             }
 
-            lines[key] = value;
-            File.WriteAllLines(PreferencesFile, lines.Select(pair => pair.Key + ":" + pair.Value));
+            preferences[key] = value;
+            File.WriteAllLines(PreferencesFile, preferences.Select(pair => pair.Key + ":" + pair.Value));
         }
     }
 }

@@ -777,10 +777,10 @@ namespace CalvoTia
             }
             else
             {
-                var play = FormatCharacterLevel(mainCharacter);
+                var levelText = FormatCharacterLevel(mainCharacter);
                 lblLauncherCharacter.Text = mainCharacter.Name;
                 lblLauncherClass.Text = T("account.class") + ": " + mainCharacter.ClassName;
-                lblLauncherLevel.Text = play;
+                lblLauncherLevel.Text = levelText;
                 lblLauncherResets.Text = "";
                 lblLauncherResets.Visibility = Visibility.Collapsed;
                 ApplyAccountPageCharacterDetails(mainCharacter);

@@ -529,11 +529,11 @@ namespace CalvoTia
 
         private void ApplyAccountDetails(LauncherAccount? account)
         {
-            var b = account?.Balances;
-            lblAccountPageCoins.Text = T("account.coins") + ": " + FormatOptionalAmount(b?.Currency, b?.CurrencyAvailable ?? false);
-            lblAccountPageWCoin.Text = "WCoinC: " + FormatOptionalAmount(b?.WCoin, b?.WCoinAvailable ?? false);
-            lblAccountPageRuud.Text = "Ruud: " + FormatOptionalAmount(b?.Ruud, b?.RuudAvailable ?? false);
-            lblAccountPageZen.Text = "Zen: " + FormatOptionalAmount(b?.Zen, b?.ZenAvailable ?? false);
+            var balances = account?.Balances;
+            lblAccountPageCoins.Text = T("account.coins") + ": " + FormatOptionalAmount(balances?.Currency, balances?.CurrencyAvailable ?? false);
+            lblAccountPageWCoin.Text = "WCoinC: " + FormatOptionalAmount(balances?.WCoin, balances?.WCoinAvailable ?? false);
+            lblAccountPageRuud.Text = "Ruud: " + FormatOptionalAmount(balances?.Ruud, balances?.RuudAvailable ?? false);
+            lblAccountPageZen.Text = "Zen: " + FormatOptionalAmount(balances?.Zen, balances?.ZenAvailable ?? false);
 
             var vip = account?.Vip;
             if (vip == null || !vip.Available)

@@ -200,7 +200,7 @@ public partial class MainWindow : Window
     /// collector, so "AB" and "ab" end up as one entry; codes keep the casing of the first one
     /// seen. The collector is passed by ref, so a struct collector is updated in place.
     /// </summary>
-    private static void AddDistinctCode(string code, ref ai collector)
+    private static void AddDistinctCode(string code, ref DistinctCodeCollector collector)
     {
         if (!string.IsNullOrWhiteSpace(code)
             && !collector.codes.Contains(code, StringComparer.OrdinalIgnoreCase))

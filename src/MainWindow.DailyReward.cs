@@ -102,7 +102,7 @@ public partial class MainWindow : Window
             {
                 // Missing fields are logged as "-" so a null claim still produces a readable line.
                 Log($"ClaimDailyReward recusado: error={claim?.Error ?? "-"} build={claim?.Build ?? "-"} delivery={claim?.Delivery ?? "-"}");
-                string ui = FormatRewardClaimError(claim?.Error, claim?.Message, claim?.Build, claim?.Delivery);
+                string refusalMessage = FormatRewardClaimError(claim?.Error, claim?.Message, claim?.Build, claim?.Delivery);
                 // A refusal that carries reward state is applied as-is; otherwise the buttons are
                 // rebuilt from the cached reward, and monthly collect also needs a selected
                 // character and CanClaim.
@@ -116,10 +116,10 @@ public partial class MainWindow : Window
                     btnAccountPageClaimReward.IsEnabled = currentLauncherReward != null;
                     btnMonthlyRewardCollect.IsEnabled = GetSelectedRewardCharacter() != null && currentLauncherReward != null && currentLauncherReward.CanClaim;
                 }
-                lblDailyRewardStatus.Text = ui;
-                lblAccountPageRewardStatus.Text = ui;
-                lblMonthlyRewardStatus.Text = ui;
-                await ShowClassChangeNoticeAsync(T("reward.claimRefusedTitle"), ui);
+                lblDailyRewardStatus.Text = refusalMessage;
+                lblAccountPageRewardStatus.Text = refusalMessage;
+                lblMonthlyRewardStatus.Text = refusalMessage;
+                await ShowClassChangeNoticeAsync(T("reward.claimRefusedTitle"), refusalMessage);
                 // Runs after the notice is awaited, so a server "already_claimed" refusal still
                 // marks the cached reward as claimed and reapplies it, overriding any re-enabled
                 // buttons.

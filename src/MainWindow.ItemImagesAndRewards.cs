@@ -417,11 +417,11 @@ namespace CalvoTia
             // The icon path may already point to a local file; a launcher-local copy is tried
             // next, before the remote load with its fallback.
             if (File.Exists(sourceUrl))
-                return CreateLocalPngBitmap(sourceUrl);
+                return CreateLocalBitmap(sourceUrl);
 
             var localPath = GetLocalLauncherImagePath(sourceUrl);
             if (!string.IsNullOrWhiteSpace(localPath) && File.Exists(localPath))
-                return CreateLocalPngBitmap(localPath);
+                return CreateLocalBitmap(localPath);
 
             return CreateItemBitmap(sourceUrl, GetRewardFallbackIconUrl(rewardName));
         }

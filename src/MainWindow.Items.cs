@@ -96,7 +96,7 @@ public partial class MainWindow
                 return cached;
             }
 
-            var bitmap = File.Exists(candidate) ? CreateLocalPngBitmap(candidate) : CreateRemoteBitmap(candidate);
+            var bitmap = File.Exists(candidate) ? CreateLocalBitmap(candidate) : CreateRemoteBitmap(candidate);
             if (bitmap != null)
             {
                 itemBitmapCache[candidate] = bitmap;
@@ -109,7 +109,7 @@ public partial class MainWindow
 
     private static BitmapSource? CreateRemoteBitmap(string? url) => InventoryVaultWindow.CreateRemoteBitmap(url);
 
-    private static BitmapSource CreateLocalPngBitmap(string path)
+    private static BitmapSource CreateLocalBitmap(string path)
     {
         // ImageSharp decodes both .png and .webp, which the WPF decoder may not read.
         using var image = SixLabors.ImageSharp.Image.Load<SixLabors.ImageSharp.PixelFormats.Bgra32>(path);
@@ -124,7 +124,7 @@ public partial class MainWindow
     private BitmapSource? CreateCharacterIconBitmap(LauncherCharacter character)
     {
         var path = GetCustomLauncherImagePath("Classes", $"{character.ClassId}.png");
-        return File.Exists(path) ? CreateLocalPngBitmap(path) : null;
+        return File.Exists(path) ? CreateLocalBitmap(path) : null;
     }
 
     private static (int Section, int Index)? GetCorrectedItemId(LauncherEquipmentSlot? slot)

@@ -27,7 +27,7 @@ namespace CalvoTia
             string key,
             double? progress = null,
             string info = null,
-            string speed = null,
+            string detail = null,
             bool? playEnabled = null)
         {
             currentUpdateStateKey = key;
@@ -46,14 +46,14 @@ namespace CalvoTia
                     : null;
                 labelDownloadInfo.Text = currentUpdateInfoKey != null ? T(currentUpdateInfoKey) : info;
             }
-            if (speed != null)
+            if (detail != null)
             {
-                // Same rule as info: a speed string such as a computed rate that is not a known
-                // key is displayed as given and excluded from later relabeling.
-                currentUpdateDetailKey = launcherTexts.TryGetValue(currentLauncherLanguage, out Dictionary<string, string> detailTexts) && detailTexts.ContainsKey(speed)
-                    ? speed
+                // Same rule as info: a detail that is not a known key is displayed as given and
+                // excluded from later relabeling.
+                currentUpdateDetailKey = launcherTexts.TryGetValue(currentLauncherLanguage, out Dictionary<string, string> detailTexts) && detailTexts.ContainsKey(detail)
+                    ? detail
                     : null;
-                labelDownloadSpeed.Text = currentUpdateDetailKey != null ? T(currentUpdateDetailKey) : speed;
+                labelDownloadSpeed.Text = currentUpdateDetailKey != null ? T(currentUpdateDetailKey) : detail;
             }
             if (playEnabled.HasValue)
             {

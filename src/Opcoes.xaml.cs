@@ -228,15 +228,15 @@ namespace CalvoTia
                     {
                         if (string.IsNullOrWhiteSpace(linha))
                             continue;
-                        string temp = linha.Trim();
+                        string linhaLimpa = linha.Trim();
                         // Splits on the first colon only, so a value may itself contain colons.
                         // Lines without a colon, and unknown keys, are skipped silently.
-                        int split = temp.IndexOf(':');
+                        int split = linhaLimpa.IndexOf(':');
                         if (split < 0)
                             continue;
 
-                        string chave = temp.Substring(0, split).Trim();
-                        string valor = temp.Substring(split + 1).Trim();
+                        string chave = linhaLimpa.Substring(0, split).Trim();
+                        string valor = linhaLimpa.Substring(split + 1).Trim();
 
                         switch (chave)
                         {

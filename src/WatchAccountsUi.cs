@@ -144,18 +144,18 @@ internal static class WatchAccountsUi
         if (online)
         {
             // Online rows always come from a non-null status, so the dereference cannot fail here.
-            var since = status!.OnlineSeconds;
+            var onlineSeconds = status!.OnlineSeconds;
             timeline.Children.Add(new TextBlock
             {
-                Text = since.HasValue ? FormatDuration(since.Value) : text("watch.online"),
+                Text = onlineSeconds.HasValue ? FormatDuration(onlineSeconds.Value) : text("watch.online"),
                 Foreground = BrushOf(Green),
                 FontFamily = Bahnschrift, FontSize = 19, FontWeight = FontWeights.Bold
             });
-            if (since.HasValue)
+            if (onlineSeconds.HasValue)
             {
                 // Start time is derived from now minus the elapsed seconds, e.g. 5400 s at 14:30
                 // gives 13:00.
-                var started = DateTime.Now.AddSeconds(-since.Value).ToString("HH:mm");
+                var started = DateTime.Now.AddSeconds(-onlineSeconds.Value).ToString("HH:mm");
                 timeline.Children.Add(Caption(string.Format(text("watch.onlineSince"), started), Dim, 11, null, new Thickness(0, 2, 0, 0)));
             }
         }
@@ -231,10 +231,10 @@ internal static class WatchAccountsUi
         var controls = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 10, 0) };
         // Brush strings with eight hex digits carry alpha first, so these are translucent tints of
         // the ember colour.
-        var login = new Button { Content = text("watch.relogin"), Background = BrushOf("#15D2693C"), BorderBrush = BrushOf("#88D2693C"), Foreground = BrushOf("#E08A5C"), FontSize = 11 };
-        login.SetResourceReference(FrameworkElement.StyleProperty, "RewardButtonStyle");
-        login.Click += (_, _) => relogin(row);
-        controls.Children.Add(login);
+        var reloginButton = new Button { Content = text("watch.relogin"), Background = BrushOf("#15D2693C"), BorderBrush = BrushOf("#88D2693C"), Foreground = BrushOf("#E08A5C"), FontSize = 11 };
+        reloginButton.SetResourceReference(FrameworkElement.StyleProperty, "RewardButtonStyle");
+        reloginButton.Click += (_, _) => relogin(row);
+        controls.Children.Add(reloginButton);
         if (row.IsSaved)
             controls.Children.Add(RemoveButton(row, text, remove));
         Place(grid, controls, 3);
@@ -275,7 +275,7 @@ internal static class WatchAccountsUi
         double size = calibration.Image.PixelWidth;
         // Marker sizes are authored for a 54px thumbnail and scaled by this factor, e.g. a 108px
         // image doubles them.
-        var tileScale = size / 54.0; // scale px → tile pixels
+        var markerScale = size / 54.0;
         double cursorX = character.X * calibration.Scale - calibration.Left;
         // Y is flipped against 255 because map rows run opposite to screen rows; Scale and
         // Left/Top map tile coordinates into thumbnail pixels.
@@ -287,8 +287,8 @@ internal static class WatchAccountsUi
         {
             var ringColour = online ? LightGold : Faded;
             if (online) // ring around the live marker
-                AddCircle(canvas, cursorX, cursorY, 17 * tileScale, null, ringColour, 1.6 * tileScale, 0.65);
-            AddCircle(canvas, cursorX, cursorY, 8 * tileScale, ringColour, "#0A0806", 1.6 * tileScale, 1); // filled dot with a dark outline
+                AddCircle(canvas, cursorX, cursorY, 17 * markerScale, null, ringColour, 1.6 * markerScale, 0.65);
+            AddCircle(canvas, cursorX, cursorY, 8 * markerScale, ringColour, "#0A0806", 1.6 * markerScale, 1); // filled dot with a dark outline
         }
         frame.Child = new Viewbox { Stretch = Stretch.Fill, Child = canvas };
         return frame;

@@ -5,7 +5,7 @@ namespace TorteLixCatalog;
 /// <summary>
 /// Collector of distinct item codes, filled through MainWindow.AddDistinctCode.
 /// </summary>
-internal struct ai
+internal struct DistinctCodeCollector
 {
     public List<string> codes;
 }
