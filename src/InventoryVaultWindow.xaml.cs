@@ -50,9 +50,8 @@ namespace CalvoTia
             icWarehouse.ItemsSource = visibleWarehouseSlots;
             // The canvas size comes only from the non-empty slots, the same list that is shown.
             ApplyInventoryCanvasSize(icWarehouse, visibleWarehouseSlots);
-            var visibleWarehouseCount = warehouseSlots.Count(s => !s.IsEmpty);
             lblWarehouseInfo.Text = warehouseAvailable
-                ? $"Zen no bau: {warehouseMoney:N0}  |  Itens: {visibleWarehouseCount}"
+                ? $"Zen no bau: {warehouseMoney:N0}  |  Itens: {visibleWarehouseSlots.Count}"
                 : "Bau indisponivel ou tabela nao localizada.";
             // Setting the index raises SelectionChanged, which fills the inventory grid. With no
             // characters, the inventory stays empty.
@@ -67,8 +66,7 @@ namespace CalvoTia
             var visibleSlots = character.Slots.Where(s => !s.IsEmpty).ToList();
             icInventory.ItemsSource = visibleSlots;
             ApplyInventoryCanvasSize(icInventory, visibleSlots);
-            var visibleCount = character.Slots.Count(s => !s.IsEmpty);
-            lblInventoryCount.Text = $"Itens exibidos: {visibleCount}";
+            lblInventoryCount.Text = $"Itens exibidos: {visibleSlots.Count}";
         }
 
         private static void ApplyInventoryCanvasSize(ItemsControl control, IReadOnlyList<InventoryVaultSlotViewModel> slots)
@@ -208,7 +206,7 @@ namespace CalvoTia
                         return;
                     }
                     image.Source = bitmap;
-                    image.Dispatcher.BeginInvoke(new Action(() => CleanItemImageBackground(image)), System.Windows.Threading.DispatcherPriority.Background);
+                    image.Dispatcher.BeginInvoke(() => CleanItemImageBackground(image), System.Windows.Threading.DispatcherPriority.Background);
                     return;
                 }
             }

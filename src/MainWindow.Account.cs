@@ -357,7 +357,7 @@ namespace CalvoTia
                 {
                     ShowMonthlyRewards();
                 }
-            }), System.Windows.Threading.DispatcherPriority.Background);
+            }), DispatcherPriority.Background);
         }
 
         private void LauncherLogout_Click(object sender, RoutedEventArgs e)
@@ -568,17 +568,17 @@ namespace CalvoTia
                 DisplayName = isEmpty ? "VAZIO" : ShortenItemName(name),
                 Tooltip = isEmpty
                     ? $"Slot {slot.Slot}: vazio"
-                    : $"Slot {slot.Slot}\n{name}\nSecao: {correctedId?.Item1}  Indice: {correctedId?.Item2}\nHex: {slot.Hex}",
+                    : $"Slot {slot.Slot}\n{name}\nSecao: {correctedId?.Section}  Indice: {correctedId?.Index}\nHex: {slot.Hex}",
                 IconSource = CreateItemBitmap(imageUrl, fallbackImageUrl),
                 FallbackIconSource = fallbackImageUrl,
                 Foreground = isEmpty ? (Brush)FindResource("InkDim") : (Brush)FindResource("Amber"),
                 BorderBrush = isEmpty ? (Brush)FindResource("Line") : (Brush)FindResource("LineStrong"),
                 CanvasLeft = position % 8 * InventoryGridCellSize,
                 CanvasTop = position / 8 * InventoryGridCellSize,
-                CanvasWidth = size.Item1 * InventoryGridCellSize,
-                CanvasHeight = size.Item2 * InventoryGridCellSize,
-                IconWidth = Math.Max(20d, size.Item1 * InventoryGridCellSize - 4d),
-                IconHeight = Math.Max(20d, size.Item2 * InventoryGridCellSize - 4d)
+                CanvasWidth = size.Width * InventoryGridCellSize,
+                CanvasHeight = size.Height * InventoryGridCellSize,
+                IconWidth = Math.Max(20d, size.Width * InventoryGridCellSize - 4d),
+                IconHeight = Math.Max(20d, size.Height * InventoryGridCellSize - 4d)
             };
         }
 

@@ -81,8 +81,7 @@ namespace CalvoTia
                 comboMonthlyRewardCharacters.SelectedIndex = -1;
                 return;
             }
-            var selectedIndex = FindCharacterIndex(currentAccountPageCharacters, selectedAccountPageCharacterName);
-            comboMonthlyRewardCharacters.SelectedIndex = selectedIndex;
+            comboMonthlyRewardCharacters.SelectedIndex = FindCharacterIndex(currentAccountPageCharacters, selectedAccountPageCharacterName);
         }
 
         private async Task RefreshClassChangeOptions()

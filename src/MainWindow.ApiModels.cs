@@ -610,8 +610,8 @@ public partial class MainWindow : Window
         /// <summary>
         /// Icon canvas defaults to 32x32 until sized from item dimensions.
         /// </summary>
-        public double CanvasWidth { get; set; } = 32;
-        public double CanvasHeight { get; set; } = 32;
+        public double CanvasWidth { get; set; } = InventoryGridCellSize;
+        public double CanvasHeight { get; set; } = InventoryGridCellSize;
         public double CanvasLeft { get; set; }
         public double CanvasTop { get; set; }
     }

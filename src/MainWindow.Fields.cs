@@ -16,14 +16,13 @@ using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using System.Windows.Markup;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using CalvoTia.Models;
 
 namespace CalvoTia
 {
-	public partial class MainWindow : Window, IComponentConnector, IStyleConnector
+	public partial class MainWindow : Window
 	{
 		private WatchedAccountsStore watchStore = new WatchedAccountsStore();
 
@@ -759,10 +758,10 @@ namespace CalvoTia
 			// Runs after the update state is set, so the button starts locked rather than
 			// clickable during the first check.
 			UpdatePlayButtonState();
-			base.Loaded += new RoutedEventHandler(MainWindow_Loaded);
+			Loaded += MainWindow_Loaded;
 			// Releasing the single-instance lock on Closed lets a new launcher start as soon as
 			// this window is gone, even if process shutdown takes longer.
-			base.Closed += delegate
+			Closed += delegate
 			{
 				App.ReleaseLauncherSingleInstance();
 			};

@@ -319,10 +319,6 @@ namespace CalvoTia
                 // The schedule always has exactly 30 entries ordered by day, so day-1 is a safe
                 // index.
                 var dayReward = schedule[day - 1];
-                // itemUrl is computed here but RewardIconSource is built again from the name
-                // inside CreateRewardIconBitmap.
-                var itemUrl = GetRewardIconUrl(dayReward.Name);
-                var fallback = GetRewardFallbackIconUrl(dayReward.Name);
                 MonthlyRewardDays.Add(new MonthlyRewardDayViewModel
                 {
                     Day = day,
@@ -330,7 +326,7 @@ namespace CalvoTia
                     RewardName = dayReward.Name,
                     RewardDetail = dayReward.Detail,
                     RewardIconSource = CreateRewardIconBitmap(dayReward.Name),
-                    RewardFallbackIconSource = fallback,
+                    RewardFallbackIconSource = GetRewardFallbackIconUrl(dayReward.Name),
                     StateLabel = state,
                     StateBrush = stateBrush,
                     BorderBrush = borderBrush,
@@ -433,7 +429,7 @@ namespace CalvoTia
             // "chaos", "ruud", "guardian", "wing" and "bless" checks. For example "Talisman of
             // Chaos Assembly" would otherwise match "chaos".
             var key = rewardName.ToLowerInvariant();
-            var itemRef = key.Contains("elemental talisman of luck") ? (14, 189)
+            (int Section, int Index) itemRef = key.Contains("elemental talisman of luck") ? (14, 189)
                 : key.Contains("elemental talisman of chaos") ? (14, 190)
                 : key.Contains("talisman of chaos assembly") ? (14, 96)
                 : key.Contains("talisman of luck") ? (14, 53)
@@ -489,15 +485,15 @@ namespace CalvoTia
 
             // A custom PNG for the item group and index takes priority over a WEBP, and both take
             // priority over the resource URL.
-            var localCustomItem = GetCustomLauncherImagePath("Items", itemRef.Item1.ToString(System.Globalization.CultureInfo.InvariantCulture), $"{itemRef.Item2}.png");
+            var localCustomItem = GetCustomLauncherImagePath("Items", itemRef.Section.ToString(System.Globalization.CultureInfo.InvariantCulture), $"{itemRef.Index}.png");
             if (File.Exists(localCustomItem))
                 return localCustomItem;
 
-            localCustomItem = GetCustomLauncherImagePath("Items", itemRef.Item1.ToString(System.Globalization.CultureInfo.InvariantCulture), $"{itemRef.Item2}.webp");
+            localCustomItem = GetCustomLauncherImagePath("Items", itemRef.Section.ToString(System.Globalization.CultureInfo.InvariantCulture), $"{itemRef.Index}.webp");
             if (File.Exists(localCustomItem))
                 return localCustomItem;
 
-            return GetResourceItemImageUrl(itemRef.Item1, itemRef.Item2);
+            return GetResourceItemImageUrl(itemRef.Section, itemRef.Index);
         }
 
         /// <summary>

@@ -28,10 +28,7 @@ using SixLabors.ImageSharp.PixelFormats;
 using System.Windows.Media.Animation;
 using System.Runtime.CompilerServices;
 using System.Globalization;
-using System.Windows.Documents;
-using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
-using System.Windows.Media.Animation;
 using System.Windows.Interop;
 
 
@@ -136,7 +133,7 @@ private void IniciarTimerStatus()
 private async void AtualizarStatusServidor()
 {
     bool online = await Task.Run(() =>
-        CalvoTia.Methods.PingStatusServer.CheckServerPing(serverIp, port));
+        PingStatusServer.CheckServerPing(serverIp, port));
 
     // The player count is asked for only when the ping succeeds. A failed request leaves it null,
     // which is shown as "--".
@@ -393,8 +390,7 @@ private static bool IsValidRelativeUpdatePath(string path)
         p.Split('/').Any(part => string.IsNullOrWhiteSpace(part)))
         return false;
 
-    var invalidChars = Path.GetInvalidPathChars();
-    return p.IndexOfAny(invalidChars) < 0;
+    return p.IndexOfAny(Path.GetInvalidPathChars()) < 0;
 }
 
 private static bool IsValidSha256(string hash)
@@ -680,8 +676,7 @@ private void Grimorio_Click(object sender, RoutedEventArgs e)
 
     if (File.Exists(grimorioLocal))
     {
-        var uri = new Uri(grimorioLocal).AbsoluteUri;
-        AbrirNoWebView(uri, T("nav.grimoire"));
+        AbrirNoWebView(new Uri(grimorioLocal).AbsoluteUri, T("nav.grimoire"));
     }
     else
     {

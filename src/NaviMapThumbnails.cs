@@ -44,9 +44,7 @@ internal static class NaviMapThumbnails
 
         // Files are numbered one above the map id (map 0 reads Navimap01), except map 77, which
         // keeps its own number.
-        if (map == 77)
-            map = 77;
-        else
+        if (map != 77)
             map++;
 
         var path = Path.Combine(

@@ -61,7 +61,7 @@ internal static class WatchAccountsUi
         // offline.
         avatarFrame.Child = row.ClassIcon == null
             ? Glyph("\uE77B", 20, Dim)
-            : new System.Windows.Controls.Image { Source = row.ClassIcon, Stretch = System.Windows.Media.Stretch.Uniform, Margin = new Thickness(3), Opacity = online ? 1 : 0.4 };
+            : new System.Windows.Controls.Image { Source = row.ClassIcon, Stretch = Stretch.Uniform, Margin = new Thickness(3), Opacity = online ? 1 : 0.4 };
         avatarHost.Children.Add(avatarFrame);
         // The negative right and bottom margins push the pip 4px past the 52px avatar so it
         // straddles the corner.
@@ -281,7 +281,7 @@ internal static class WatchAccountsUi
         // Left/Top map tile coordinates into thumbnail pixels.
         double cursorY = (255 - character.Y) * calibration.Scale - calibration.Top;
         var canvas = new Canvas { Width = size, Height = size };
-        canvas.Children.Add(new System.Windows.Controls.Image { Source = calibration.Image, Width = size, Height = size, Stretch = System.Windows.Media.Stretch.Fill });
+        canvas.Children.Add(new System.Windows.Controls.Image { Source = calibration.Image, Width = size, Height = size, Stretch = Stretch.Fill });
         // Markers outside the cropped thumbnail are skipped rather than drawn past the edge.
         if (cursorX >= 0 && cursorY >= 0 && cursorX <= size && cursorY <= size)
         {
